@@ -23,6 +23,7 @@ namespace StorageConnection.SQL
                   // Ten minutes, in milliseconds (10 * 60000 = 600000).
                   _Timer.Interval = 10 * 60000;
                   _Timer.Elapsed += new System.Timers.ElapsedEventHandler(_Timer_Elapsed);
+                  _Timer.Start();
                }
             }
          }
@@ -42,6 +43,7 @@ namespace StorageConnection.SQL
                   _Timer = new System.Timers.Timer();
                   _Timer.Interval = 10 * 60000;
                   _Timer.Elapsed += new System.Timers.ElapsedEventHandler(_Timer_Elapsed);
+                  _Timer.Start();
                }
 
             }

@@ -8,7 +8,7 @@ namespace StorageConnection.SQL.Tests
    /// </summary>
    static class TestState
    {
-      const System.Reflection.BindingFlags Hidden = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+      public const System.Reflection.BindingFlags Hidden = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
 
       public static string SettingsXml(int maxCN, int tryForGetCN, int msSleepCN)
       {
