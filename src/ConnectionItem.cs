@@ -164,6 +164,7 @@ namespace StorageConnection.SQL
               while (i < loopCount)
               {
                   i++;
+                  requestedConnectionCode = canBeMaster ? masterConnectionCode : MinCode2050;
 
                   try
                   {

@@ -60,6 +60,17 @@ namespace StorageConnection.SQL.Tests
       }
 
       [Xunit.Fact]
+      public void ConnectionFreedWhileWaitingIsHandedOut()
+      {
+         TestState.EmptyPool(5, 5, 100);
+         ConnectionItem.CreateMasterConnection(TestState.Login());
+         TakeCodes(6);
+         ConnectionItem item2051 = ConnectionItem.GetCreatedConnectionItem(2051);
+         System.Threading.Tasks.Task.Delay(250).ContinueWith(t => item2051.StateOfUse = ConnectionItem.State.Closed);
+         Xunit.Assert.Same(item2051, ConnectionItem.GetAvailableConnection());
+      }
+
+      [Xunit.Fact]
       public void NoMasterPropertiesThrowsWithTheError()
       {
          System.Exception ex = Xunit.Assert.Throws<System.Exception>(() => ConnectionItem.GetAvailableConnection());
