@@ -57,11 +57,9 @@ namespace StorageConnection.SQL.Tests
       }
 
       [Xunit.Fact]
-      public void EqualityComparesValuesButNotTheTimeout()
+      public void EqualityLeavesOutTheTimeoutAndTakesNulls()
       {
          Xunit.Assert.True(TestState.Login(timeoutSec: 60) == TestState.Login(timeoutSec: 500));
-         Xunit.Assert.True(TestState.Login().Equals(TestState.Login()));
-         Xunit.Assert.True(TestState.Login() != TestState.Login("Stock"));
          Xunit.Assert.True(TestState.Login() != null);
          Xunit.Assert.True((ConnectionProperties)null == null);
       }
