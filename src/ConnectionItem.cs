@@ -108,7 +108,7 @@ namespace StorageConnection.SQL
           get
           {
               // With MaxCN clamped to 5..100 this is 2055..2150, so at most 5 to 100 pooled codes.
-              return 2050 + CNConfig.Instance().MaxCN;
+              return MinCode2050 + CNConfig.Instance().MaxCN;
           }
       }
 
@@ -321,7 +321,7 @@ namespace StorageConnection.SQL
 
        public static bool CodeIsMaster(short code)
        {
-           return (code == 10301 || code == 10302);
+           return (code == masterConnectionCode || code == 10302);
        }
 
       /// <summary>
