@@ -339,7 +339,7 @@ namespace StorageConnection.SQL
          lock (_CreatedConnectionItems)
           {
 
-              int maxCN = CNConfig.Instance().MaxCN;
+              CNConfig.Instance();
             if (_CreatedConnectionItems.ContainsKey (masterConnectionCode))
                _CreatedConnectionItems.Remove (masterConnectionCode);
             _CreatedConnectionItems.Add (masterConnectionCode, masterConnection);
