@@ -187,31 +187,31 @@ namespace StorageConnection.SQL
             if (cp == null)
                 throw new System.Exception("StorageConnection.SQL_GetConnectionString: cp IS NULL");
 
-            System.Data.SqlClient.SqlConnectionStringBuilder sqlConnection = new System.Data.SqlClient.SqlConnectionStringBuilder();
+            System.Data.SqlClient.SqlConnectionStringBuilder connectionStringBuilder = new System.Data.SqlClient.SqlConnectionStringBuilder();
             if (cp.ExpressMode)
             {
-                sqlConnection.DataSource = ".\\SQLEXPRESS";
-                sqlConnection.IntegratedSecurity = true;
+                connectionStringBuilder.DataSource = ".\\SQLEXPRESS";
+                connectionStringBuilder.IntegratedSecurity = true;
                 // master is not attached from a file; other names attach DBFilePath + DBName +
                 // ".Mdf", for example C:\SQLDBs\ + Shop gives C:\SQLDBs\Shop.Mdf. The path must
                 // end with a separator.
                 if (cp.DBName.ToLower() != "master")
-                    sqlConnection.AttachDBFilename = cp.DBFilePath + cp.DBName + ".Mdf";
+                    connectionStringBuilder.AttachDBFilename = cp.DBFilePath + cp.DBName + ".Mdf";
 
-                sqlConnection.InitialCatalog = cp.DBName;
+                connectionStringBuilder.InitialCatalog = cp.DBName;
 
             }
             else
             {
-                sqlConnection.DataSource = cp.ServerName;
-                sqlConnection.InitialCatalog = cp.DBName;
+                connectionStringBuilder.DataSource = cp.ServerName;
+                connectionStringBuilder.InitialCatalog = cp.DBName;
                 // SqlMode true means SQL login with the user and password below; false uses
                 // Windows authentication.
-                sqlConnection.IntegratedSecurity = !cp.SqlMode;
-                sqlConnection.UserID = cp.DBUserName;
-                sqlConnection.Password = cp.DBPass;
+                connectionStringBuilder.IntegratedSecurity = !cp.SqlMode;
+                connectionStringBuilder.UserID = cp.DBUserName;
+                connectionStringBuilder.Password = cp.DBPass;
             }
-            return sqlConnection.ConnectionString;
+            return connectionStringBuilder.ConnectionString;
         }
 
         public static ConnectionProperties Load(string fileName)
